@@ -24,9 +24,14 @@ namespace WelteZo.Tests
 			Registry.LocalMachine.DeleteSubKeyTree(USB, false);
 		}
 
+		private static string ParametersKey(string PID, string SerialNumber)
+		{
+			return USB + @"\VID_0801&PID_" + PID + @"\" + SerialNumber + @"\Device Parameters";
+		}
+
 		private static void AddDevice(string PID, string SerialNumber, int value)
 		{
-			using (RegistryKey parameters = Registry.LocalMachine.CreateSubKey(USB + @"\VID_0801&PID_" + PID + @"\" + SerialNumber + @"\Device Parameters"))
+			using (RegistryKey parameters = Registry.LocalMachine.CreateSubKey(ParametersKey(PID, SerialNumber)))
 			{
 				foreach (string name in ValueNames)
 				{
@@ -37,7 +42,7 @@ namespace WelteZo.Tests
 
 		private static int[] Values(string PID, string SerialNumber)
 		{
-			using (RegistryKey parameters = Registry.LocalMachine.OpenSubKey(USB + @"\VID_0801&PID_" + PID + @"\" + SerialNumber + @"\Device Parameters"))
+			using (RegistryKey parameters = Registry.LocalMachine.OpenSubKey(ParametersKey(PID, SerialNumber)))
 			{
 				return ValueNames.Select(name => (int)parameters.GetValue(name)).ToArray();
 			}
