@@ -56,6 +56,11 @@ namespace WelteZo
 						{
                             SerialNumber = subkeys[counter];
 							USBDeviceParameters = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_0801&PID_" + PID + @"\" + SerialNumber + @"\Device Parameters", true);
+							if (Information.IsNothing(USBDeviceParameters))
+							{
+								// No Device Parameters for this instance, so nothing to configure
+								continue;
+							}
 							Console.Write(@"VID_0801&PID_" + PID + @"\" + SerialNumber);
 							try
 							{

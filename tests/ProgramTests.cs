@@ -87,6 +87,7 @@ namespace WelteZo.Tests
 			AddDevice("0011", "a1", 1);
 			AddDevice("2250", "b2", 0);
 			AddDevice("0013", "c3", 1);
+			Registry.LocalMachine.CreateSubKey(USB + @"\VID_0801&PID_0011\a0").Close();
 
 			string[] lines = Run("\"0011|2250|3004\"");
 
