@@ -124,6 +124,10 @@ namespace WelteZo
 									Console.WriteLine(" has not been properly reconfigured");
 								}
 							}
+							else if (Operators.CompareString(sSelectiveSusOn, "1", false) == 0 || Operators.CompareString(sSelectiveSus, "1", false) == 0)
+							{
+								Console.WriteLine(" has been properly reconfigured");
+							}
 							else
 							{
 								Console.WriteLine(" was already properly configured");
@@ -143,7 +147,7 @@ namespace WelteZo
 				Exception setting3 = ex18;
 
 				string exceptionmessage = setting3.Message;
-				if (Operators.CompareString(exceptionmessage, "Requested registry access is not allowed.", false) == 0)
+				if (setting3 is System.Security.SecurityException)
 				{
 					Console.WriteLine("This application must be run as administrator");
 				}
