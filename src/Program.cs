@@ -146,7 +146,6 @@ namespace WelteZo
 				ProjectData.SetProjectError(ex18);
 				Exception setting3 = ex18;
 
-				string exceptionmessage = setting3.Message;
 				if (setting3 is System.Security.SecurityException)
 				{
 					Console.WriteLine("This application must be run as administrator");
