@@ -20,7 +20,6 @@ namespace WelteZo
             string sEnhancedPM = "";
 			string sSelectiveSus = "";
 			string sSelectiveSusOn = "";
-			string PIDList = "";
 			string PID = "";
 
 			try
