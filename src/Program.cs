@@ -68,7 +68,6 @@ namespace WelteZo
 							catch (Exception ex)
 							{
 								ProjectData.SetProjectError(ex);
-								Exception setting = ex;
 							    sEnhancedPM = "";
 								ProjectData.ClearProjectError();
 							}
@@ -80,7 +79,6 @@ namespace WelteZo
 							catch (Exception ex1)
 							{
 								ProjectData.SetProjectError(ex1);
-								Exception setting1 = ex1;
 								sSelectiveSus = "";
 								ProjectData.ClearProjectError();
 							}
@@ -92,7 +90,6 @@ namespace WelteZo
 							catch (Exception ex2)
 							{
 								ProjectData.SetProjectError(ex2);
-								Exception setting2 = ex2;
 								sSelectiveSusOn = "";
 								ProjectData.ClearProjectError();
 							}
@@ -143,15 +140,14 @@ namespace WelteZo
 			catch (Exception ex18)
 			{
 				ProjectData.SetProjectError(ex18);
-				Exception setting3 = ex18;
 
-				if (setting3 is System.Security.SecurityException)
+				if (ex18 is System.Security.SecurityException)
 				{
 					Console.WriteLine("This application must be run as administrator");
 				}
 				else
 				{
-					Console.WriteLine(setting3.Message);
+					Console.WriteLine(ex18.Message);
 				}
 
 
