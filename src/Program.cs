@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Win32;
 using System.Threading;
@@ -47,7 +46,7 @@ namespace WelteZo
 				{
                     PID = narray[argscounter];
 					USBDevice = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_0801&PID_" + PID, false);
-				    if (!Information.IsNothing(USBDevice))
+				    if (USBDevice != null)
 					{
                         string SerialNumber = "";
                         string[] subkeys = USBDevice.GetSubKeyNames();
@@ -55,7 +54,7 @@ namespace WelteZo
 						{
                             SerialNumber = subkeys[counter];
 							USBDeviceParameters = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_0801&PID_" + PID + @"\" + SerialNumber + @"\Device Parameters", true);
-							if (Information.IsNothing(USBDeviceParameters))
+							if (USBDeviceParameters == null)
 							{
 								// No Device Parameters for this instance, so nothing to configure
 								continue;
@@ -94,24 +93,24 @@ namespace WelteZo
 								ProjectData.ClearProjectError();
 							}
 
-							if (Operators.CompareString(sSelectiveSusOn, "1", false) == 0)
+							if (sSelectiveSusOn == "1")
 							{
 								USBDeviceParameters.SetValue("SelectiveSuspendOn", 0, RegistryValueKind.DWord);
 							}
 
-							if (Operators.CompareString(sSelectiveSus, "1", false) == 0)
+							if (sSelectiveSus == "1")
 							{
 								USBDeviceParameters.SetValue("SelectiveSuspendEnabled", 0);
 							}
 
-							if (Operators.CompareString(sEnhancedPM, "1", false) == 0)
+							if (sEnhancedPM == "1")
 							{
 								USBDeviceParameters.SetValue("EnhancedPowerManagementEnabled", 0, RegistryValueKind.DWord);
 							    // Validate that the SetValue changed the registry value as expected
 								sEnhancedPM = USBDeviceParameters.GetValue("EnhancedPowerManagementEnabled").ToString();
 
 
-							    if (Operators.CompareString(sEnhancedPM, "0", false) == 0)
+							    if (sEnhancedPM == "0")
 								{
 									Console.WriteLine(" has been properly reconfigured");
 								}
@@ -120,7 +119,7 @@ namespace WelteZo
 									Console.WriteLine(" has not been properly reconfigured");
 								}
 							}
-							else if (Operators.CompareString(sSelectiveSusOn, "1", false) == 0 || Operators.CompareString(sSelectiveSus, "1", false) == 0)
+							else if (sSelectiveSusOn == "1" || sSelectiveSus == "1")
 							{
 								Console.WriteLine(" has been properly reconfigured");
 							}

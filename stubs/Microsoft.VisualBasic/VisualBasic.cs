@@ -2,17 +2,6 @@
 // so that the program runs on Mono, whose Debian packages hold no Microsoft.VisualBasic runtime.
 using System;
 
-namespace Microsoft.VisualBasic
-{
-	public static class Information
-	{
-		public static bool IsNothing(object Expression)
-		{
-			return Expression == null;
-		}
-	}
-}
-
 namespace Microsoft.VisualBasic.CompilerServices
 {
 	public static class ProjectData
@@ -28,16 +17,6 @@ namespace Microsoft.VisualBasic.CompilerServices
 		public static void ClearProjectError()
 		{
 			ProjectError = null;
-		}
-	}
-
-	public static class Operators
-	{
-		// Visual Basic's rule: a null string counts as "", TextCompare ignores case, otherwise ordinal
-		public static int CompareString(string Left, string Right, bool TextCompare)
-		{
-			int result = string.Compare(Left ?? "", Right ?? "", TextCompare ? StringComparison.CurrentCultureIgnoreCase : StringComparison.Ordinal);
-			return Math.Sign(result);
 		}
 	}
 }
