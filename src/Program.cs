@@ -136,17 +136,17 @@ namespace WelteZo
 				}
 
 			}
-			catch (Exception ex18)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex18);
+				ProjectData.SetProjectError(ex);
 
-				if (ex18 is System.Security.SecurityException)
+				if (ex is System.Security.SecurityException)
 				{
 					Console.WriteLine("This application must be run as administrator");
 				}
 				else
 				{
-					Console.WriteLine(ex18.Message);
+					Console.WriteLine(ex.Message);
 				}
 
 
